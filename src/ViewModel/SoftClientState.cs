@@ -1,0 +1,9 @@
+namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
+{
+    public enum SoftClientState
+    {
+        Online,
+        Offline,
+        Connecting
+    };
+}

@@ -1,4 +1,3 @@
-using Dranetia.Phoenix.SDK.Utility;
 using System.Collections.Generic;
 using VxSdkNet;
 

@@ -1,4 +1,3 @@
-using Dranetia.Phoenix.SDK.Utility;
 using Dranetia.VideoXpertStentofonIntegration.StentofonManager.Models;
 using System.Collections.Generic;
 using VxSdkNet;

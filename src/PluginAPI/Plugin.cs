@@ -22,7 +22,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 
-using Stentofon.AlphaCom.AlphaNet;
 
 using GalaSoft.MvvmLight.Messaging;
 using System.Collections.ObjectModel;
@@ -542,7 +541,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
 
                                 if (!string.IsNullOrEmpty(eventState.CallDestination))
                                 {
-                                    ViewModelLocator.StentofonManagerVM.AlphaComVxEvents[ViewModelLocator.StentofonManagerVM.AlphaComVxEvents.Count - 1].CallSource = eventState?.CallDestination;
+                                    ViewModelLocator.StentofonManagerVM.AlphaComVxEvents[ViewModelLocator.StentofonManagerVM.AlphaComVxEvents.Count - 1].CallDestination = eventState?.CallDestination;
                                 }
                             }
                             else

@@ -10,7 +10,6 @@ using Dranetia.VideoXpertStentofonIntegration.StentofonManager.Utilities;
 using System.Windows;
 using static Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel.StentofonManagerViewModel;
 using Dranetia.VideoXpertStentofonIntegration.StentofonManager.Events;
-using static Dranetia.VideoXpertStentofonIntegration.StentofonManager.Models.EventList;
 using Dranetia.VideoXpertStentofonIntegration.StentofonManager.Messages;
 using GalaSoft.MvvmLight.Messaging;
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using Stentofon.AlphaCom.AlphaNet;
 
 namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
 {

@@ -1,0 +1,29 @@
+using Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel;
+using System.ComponentModel;
+using System.Windows;
+
+namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.Views
+{
+    /// <summary>
+    /// AlphaCom connection, camera-station links, PTZ control and the SoftClient location.
+    /// </summary>
+    public partial class ConfigureWindow : Window
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConfigureWindow"/> class.
+        /// </summary>
+        public ConfigureWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Stops the snapshot timer while the window is closed.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            ViewModelLocator.LinkVM.PauseThumbnailThread = true;
+            base.OnClosing(e);
+        }
+    }
+}

@@ -1,10 +1,15 @@
 // Stand-in for a VideoXpert system, run in-process. Own code: its cameras come from cameras.txt
 // beside this assembly, its data objects are files in DataObjectFolder (so they survive a
-// restart), bookmarks are kept for its cameras, and camera events reach its subscribers.
+// restart), bookmarks are kept for its cameras, camera events reach its subscribers, and the
+// cameras' snapshots are served over HTTP on localhost.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 
 namespace VxSdkNet
 {
@@ -21,6 +26,7 @@ namespace VxSdkNet
     {
         private static readonly string Folder = Path.GetDirectoryName(new Uri(typeof(VxSystem).Assembly.CodeBase).LocalPath);
         private static readonly List<VxSystem> LoggedIn = new List<VxSystem>();
+        private static TcpListener _snapshots;
 
         public VxSystem(string host, int port)
         {
@@ -127,7 +133,7 @@ namespace VxSdkNet
                 Type = DataSource.Types.Video,
                 State = (DataSource.States)Enum.Parse(typeof(DataSource.States), f[3]),
                 IsRecording = f[4] == "1",
-                SnapshotUri = "https://" + Host + ":" + Port + f[6]
+                SnapshotUri = "http://localhost:" + SnapshotPort() + f[6]
             };
             if (f[2] == "1")
             {
@@ -135,6 +141,88 @@ namespace VxSdkNet
                 camera.PTZController.Presets.AddRange(f[5].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => new Preset { Name = x }));
             }
             return camera;
+        }
+
+        /// <summary>The port of the snapshot server, started on first use.</summary>
+        private static int SnapshotPort()
+        {
+            lock (LoggedIn)
+            {
+                if (_snapshots == null)
+                {
+                    _snapshots = new TcpListener(IPAddress.Loopback, 0);
+                    _snapshots.Start();
+                    new Thread(ServeSnapshots) { IsBackground = true }.Start();
+                }
+                return ((IPEndPoint)_snapshots.LocalEndpoint).Port;
+            }
+        }
+
+        /// <summary>Answers "GET /snapshots/&lt;camera id&gt;" from a client that sends a token or a user with a picture of that camera.</summary>
+        private static void ServeSnapshots()
+        {
+            while (true)
+            {
+                using (TcpClient client = _snapshots.AcceptTcpClient())
+                {
+                    try
+                    {
+                        var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                        string request = reader.ReadLine() ?? string.Empty;
+                        bool authorized = false;
+                        string header;
+                        while (!string.IsNullOrEmpty(header = reader.ReadLine()))
+                        {
+                            authorized |= header.StartsWith("Cookie: auth_token=") || header.StartsWith("X-Serenity-User:");
+                        }
+                        string id = request.Split(' ').Skip(1).FirstOrDefault()?.Split('/').Last();
+                        DataSource camera;
+                        lock (LoggedIn)
+                        {
+                            camera = LoggedIn.SelectMany(x => x.DataSources).FirstOrDefault(x => x.Id == id && x.State != DataSource.States.Offline);
+                        }
+                        byte[] body = authorized && camera != null ? Picture(camera) : new byte[0];
+                        string status = !authorized ? "401 Unauthorized" : camera == null ? "404 Not Found" : "200 OK";
+                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: image/bmp\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                        client.GetStream().Write(head, 0, head.Length);
+                        client.GetStream().Write(body, 0, body.Length);
+                    }
+                    catch (IOException)
+                    {
+                        // The client went away.
+                    }
+                }
+            }
+        }
+
+        /// <summary>A 160 x 90 bitmap in a colour of the camera's own, brighter while it records, with a mark off centre the way its PTZ head moves.</summary>
+        private static byte[] Picture(DataSource camera)
+        {
+            const int width = 160, height = 90, row = width * 3;
+            int hash = camera.Id.GetHashCode();
+            int markX = 80 + 7 * (camera.PTZController?.PanSpeed ?? 0), markY = 45 + 7 * (camera.PTZController?.TiltSpeed ?? 0);
+            var bitmap = new MemoryStream();
+            var writer = new BinaryWriter(bitmap);
+            writer.Write(new byte[] { (byte)'B', (byte)'M' });
+            writer.Write(54 + row * height);
+            writer.Write(0);
+            writer.Write(54);
+            writer.Write(40);
+            writer.Write(width);
+            writer.Write(height);
+            writer.Write((short)1);
+            writer.Write((short)24);
+            writer.Write(new byte[24]);
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    bool mark = Math.Abs(x - markX) < 4 && Math.Abs(y - markY) < 4;
+                    int shade = camera.IsRecording ? 255 : 160;
+                    writer.Write(mark ? new byte[] { 0, 0, 255 } : new[] { (byte)((hash & 0xFF) * shade / 255), (byte)(((hash >> 8) & 0xFF) * shade / 255), (byte)(((hash >> 16) & 0xFF) * shade / 255) });
+                }
+            }
+            return bitmap.ToArray();
         }
 
         private static string DataObjectFile(string type)

@@ -44,6 +44,13 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.Tests
         }
 
         [Fact]
+        public void BookmarkIsTakenForACameraOfTheSystemOnly()
+        {
+            Assert.True(VxSdkCommunicator.VxInstance.AddBookmark(new NewBookmark { DataSourceId = "cam-2", Time = DateTime.UtcNow, Description = "Stentofon-Outgoing call" }));
+            Assert.False(VxSdkCommunicator.VxInstance.AddBookmark(new NewBookmark { DataSourceId = "cam-9", Time = DateTime.UtcNow, Description = "Stentofon-Outgoing call" }));
+        }
+
+        [Fact]
         public void CredentialsAndLinksSurviveARestartAndDeleteEmptiesThem()
         {
             AlphacomConfigurationDataObject.Instance.IpAddress = "127.0.0.1";

@@ -85,7 +85,10 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.SdkApi
         /// <returns>The data, or an empty string when there is none.</returns>
         public string GetDataObjects(string type)
         {
-            return CurrentSystem?.GetDataObject(type) ?? string.Empty;
+            AppLogger.Trace("VxSdkCommunicator::GetDataObjects - Start");
+            string data = CurrentSystem?.GetDataObject(type) ?? string.Empty;
+            AppLogger.Trace("VxSdkCommunicator::GetDataObjects - End");
+            return data;
         }
 
         /// <summary>
@@ -97,8 +100,10 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.SdkApi
         /// <returns><c>true</c> when the system stored it.</returns>
         public bool AddDataObject(string type, bool isPublic, string data)
         {
+            AppLogger.Trace("VxSdkCommunicator::AddDataObject - Start");
             Results.Value result = CurrentSystem?.AddDataObject(type, isPublic, data) ?? Results.Value.None;
             AppLogger.Info("VxSdkCommunicator::AddDataObject " + type + " : " + result);
+            AppLogger.Trace("VxSdkCommunicator::AddDataObject - End");
             return result == Results.Value.Success;
         }
 
@@ -108,8 +113,10 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.SdkApi
         /// <param name="type">The data object type.</param>
         public void DeleteDataObject(string type)
         {
+            AppLogger.Trace("VxSdkCommunicator::DeleteDataObject - Start");
             Results.Value result = CurrentSystem?.DeleteDataObject(type) ?? Results.Value.None;
             AppLogger.Info("VxSdkCommunicator::DeleteDataObject " + type + " : " + result);
+            AppLogger.Trace("VxSdkCommunicator::DeleteDataObject - End");
         }
 
         /// <summary>
@@ -119,7 +126,10 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.SdkApi
         /// <returns><c>true</c> when the system took it.</returns>
         public bool AddBookmark(NewBookmark bookmark)
         {
-            return CurrentSystem?.CreateBookmark(bookmark) == Results.Value.Success;
+            AppLogger.Trace("VxSdkCommunicator::AddBookmark - Start");
+            bool added = CurrentSystem?.CreateBookmark(bookmark) == Results.Value.Success;
+            AppLogger.Trace("VxSdkCommunicator::AddBookmark - End");
+            return added;
         }
 
         /// <summary>

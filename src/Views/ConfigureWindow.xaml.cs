@@ -1,6 +1,7 @@
 using Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel;
 using System.ComponentModel;
 using System.Windows;
+using VxSdkNet;
 
 namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.Views
 {
@@ -15,6 +16,11 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.Views
         public ConfigureWindow()
         {
             InitializeComponent();
+            // A reopened window shows the camera already selected, so no setter resumes the snapshots.
+            if (ViewModelLocator.LinkVM.SelectedDataSource?.State == DataSource.States.Online)
+            {
+                ViewModelLocator.LinkVM.PauseThumbnailThread = false;
+            }
         }
 
         /// <summary>

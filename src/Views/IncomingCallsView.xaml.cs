@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 
 namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.Views
@@ -13,6 +14,17 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.Views
         public IncomingCallsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hides the window instead of closing it when the user closes it, so the view model can
+        /// show it again on the next call request; an application shutdown still closes it.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            e.Cancel = true;
+            Hide();
         }
     }
 }

@@ -470,8 +470,11 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 }
                 else if (st.IPStHwTypeID == (ushort)IPStationType.StPCsoft && st.LineState != (byte)ST.OnAirRes && st.DirectoryNumber.GetDirNo() == ViewModelLocator.LinkVM.SoftClientNumber && (int)ViewModelLocator.StentofonManagerVM.IsSoftClientOnline == (int)SoftClientState.Online && ViewModelLocator.StentofonManagerVM.RoutePCAudio == true)
                 {
-                    ViewModelLocator.StentofonManagerVM.RoutePCAudio = false;
-                    ViewModelLocator.StentofonManagerVM.IsSoftClientOnline = SoftClientState.Offline;
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        ViewModelLocator.StentofonManagerVM.RoutePCAudio = false;
+                        ViewModelLocator.StentofonManagerVM.IsSoftClientOnline = SoftClientState.Offline;
+                    });
                 }
 
                 if (StateStorage.UpdateStation(st) > 0)

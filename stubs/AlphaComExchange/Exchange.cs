@@ -200,7 +200,7 @@ namespace AlphaComExchange
 
         private void SendState(Station s, StreamWriter only = null)
         {
-            string line = string.Join("|", "STATE", s.Id, s.DirNo, s.HardwareType, s.LineState, s.StationType, s.Busy ? 1 : 0, s.Text);
+            string line = string.Join("|", "STATE", s.Id, s.DirNo, s.HardwareType, s.LineState, s.StationType, s.Busy ? 1 : 0, s.ConnectedTo?.DirNo, s.Text);
             if (only != null) Write(only, line); else Send(line);
         }
 

@@ -60,7 +60,7 @@ namespace Stentofon.AlphaCom.AlphaNet.Client
                 st.LineState = byte.Parse(f[4]);
                 st.StationType = int.Parse(f[5]);
                 st.SetBusyState(f[6] == "1");
-                st.RelatedStation = f[7].Length > 0 ? new NetObjRef(f[7]) : null;
+                st.RelatedStation = new NetObjRef(f[7]);
                 st.DisplayText = f[8];
                 return st;
             }

@@ -201,18 +201,12 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
                     AppLogger.Info("Plugin invoked - Host reference passed in is OK");
                     Host = hostInstance;
                     IOCCHostGeneralInstance = Host.GetService<IOCCHostGeneral>();
-                    _checkMSAThread = new Thread(new ThreadStart(CheckMSAEnabled));
+                    _checkMSAThread = new Thread(new ThreadStart(CheckMSAEnabled)) { IsBackground = true };
                 }
                 else
                 {
                     AppLogger.Error("Plugin invoked - Host reference passed in is NULL");
                 }
-
-                ServicePointManager.ServerCertificateValidationCallback += delegate (System.Object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors sslPolicyErrors)
-              {
-                  // Allow self-signed certificate
-                  return true;
-              };
             }
             catch (Exception ex)
             {
@@ -231,7 +225,10 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
         ~Plugin()
         {
             AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(Plugin_UnhandledException);
-            Application.Current.DispatcherUnhandledException -= new DispatcherUnhandledExceptionEventHandler(PluginDispatcher_UnhandledException);
+            if (Application.Current != null)
+            {
+                Application.Current.DispatcherUnhandledException -= new DispatcherUnhandledExceptionEventHandler(PluginDispatcher_UnhandledException);
+            }
         }
 
         public static void StopMSAThread()
@@ -531,7 +528,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
 
                                 if (!string.IsNullOrEmpty(eventState.LinkedTurbineStation))
                                 {
-                                    ViewModelLocator.StentofonManagerVM.AlphaComVxEvents[ViewModelLocator.StentofonManagerVM.AlphaComVxEvents.Count - 1].LinkedTurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(eventState?.LinkedTurbineStation)?.First();
+                                    ViewModelLocator.StentofonManagerVM.AlphaComVxEvents[ViewModelLocator.StentofonManagerVM.AlphaComVxEvents.Count - 1].LinkedTurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(eventState?.LinkedTurbineStation)?.FirstOrDefault();
                                 }
 
                                 if (!string.IsNullOrEmpty(eventState.CallSource))
@@ -550,7 +547,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
                                 {
                                     Type = "VxEvent",
                                     Description = eventState.Description,
-                                    LinkedTurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(eventState?.LinkedTurbineStation)?.First(),                                    
+                                    LinkedTurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(eventState?.LinkedTurbineStation)?.FirstOrDefault(),                                    
                                     ShowCallButton = eventState.ShowCallButton,
                                     ShowCameraIcon = eventState.ShowCameraIcon,
                                     Source = eventState.Source,
@@ -566,7 +563,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
                                 {
                                     if (eventState?.LinkedTurbineStation != null)
                                     {
-                                        ViewModelLocator.StentofonManagerVM.AlphaComVxEvents[ViewModelLocator.StentofonManagerVM.AlphaComVxEvents.Count - 1].LinkedTurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(eventState?.LinkedTurbineStation)?.First();
+                                        ViewModelLocator.StentofonManagerVM.AlphaComVxEvents[ViewModelLocator.StentofonManagerVM.AlphaComVxEvents.Count - 1].LinkedTurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(eventState?.LinkedTurbineStation)?.FirstOrDefault();
                                     }
                                 }
                             }
@@ -597,7 +594,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
 
-                        foreach (var item in PluginStateFromServer.CallRequests)
+                        foreach (var item in PluginStateFromServer.CallRequests.Where(x => AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(x.SendingStation).Any() && AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(x.ReceivingStation).Any()))
                         {
                             ViewModelLocator.IncomingCallsVM.CallRequests.Add(new Stentofon.AlphaCom.AlphaNet.Messages.CallRequest
                             {
@@ -652,7 +649,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
 
                     if (!string.IsNullOrEmpty(PluginStateFromServer?.LinkSeletedDataSource))
                     {
-                        ViewModelLocator.LinkVM.SelectedDataSourceFromList = ViewModelLocator.LinkVM.DataSourceBindingList?.Where(x => x.DataSource.Id == PluginStateFromServer.LinkSeletedDataSource)?.First();
+                        ViewModelLocator.LinkVM.SelectedDataSourceFromList = ViewModelLocator.LinkVM.DataSourceBindingList?.Where(x => x.DataSource.Id == PluginStateFromServer.LinkSeletedDataSource)?.FirstOrDefault();
                     }
 
                     if (!string.IsNullOrEmpty(PluginStateFromServer?.LastCalledTurbineStationState))
@@ -678,7 +675,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.PluginAPI
         {
             AppLogger.Trace("Plugin::SavePluginState - Start");
             AppLogger.Info("Initializing PluginState");
-            PluginState.AlphaComVxEvents.AddRange(PluginStateFromServer.AlphaComVxEvents);
+            PluginState.AlphaComVxEvents = new List<EventState>(PluginStateFromServer.AlphaComVxEvents);
                 PluginState.CallRequests = ViewModelLocator.IncomingCallsVM.CallRequests.Select(x => new CallRequestModel
                                             {
                                                 UniqueCallRequestId = x.UniqueCallRequestID,                                                

@@ -171,7 +171,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
 
             hasLinkedMultipleTurbines = false;
 
-            if (ViewModelLocator.LinkVM.LinkedCameraAndTurbineList.Where(x => x.Camera.Id.Contains(dataSourceId)).ToList().Count > 0)
+            if (ViewModelLocator.LinkVM.LinkedCameraAndTurbineList.Where(x => x.Camera.Id.Contains(dataSourceId)).ToList().Count > 1)
             {
                 hasLinkedMultipleTurbines = true;
             }
@@ -635,7 +635,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
         private void HandleStationConnect(StationConnect sc)
         {
             AppLogger.Trace("AlphaComModel::HandleStationConnect - Start");
-            ViewModelLocator.StentofonManagerVM._receivingStation = StateStorage.GetStationListMatchingDirnNo(sc.StationA.GetDirNo()).First();
+            ViewModelLocator.StentofonManagerVM._receivingStation = StateStorage.GetStationListMatchingDirnNo(sc.StationA.GetDirNo()).FirstOrDefault() ?? new StationState();
             StationState stationA = StateStorage.GetStationState(sc.StationA);
             StationState stationB = StateStorage.GetStationState(sc.StationB);
 
@@ -651,7 +651,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
             }
             // When the dialed number is "84", no call text is shown and the button is not hidden.
             // HandleStationFree restores the button for that number.
-            if (stationA.DirectoryNumber != null && stationB.DirectoryNumber != null && ViewModelLocator.StentofonManagerVM.DialedNumber != "84")
+            if (stationA?.DirectoryNumber != null && stationB?.DirectoryNumber != null && ViewModelLocator.StentofonManagerVM.DialedNumber != "84")
             {
                 AppLogger.Info(stationA + " and " + stationB + " connected.");
                 Application.Current.Dispatcher.Invoke(new Action(() =>

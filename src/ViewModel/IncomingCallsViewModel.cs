@@ -219,11 +219,11 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                     // setup command built next can be sent from it.
                     ViewModelLocator.StentofonManagerVM._receivingStation = AlphaComModel.Instance.StateStorage.GetStationState(_onGoingCallRequest.ReceivingStation);
 
-                    // The call is sent and logged only if MakeCommandCallSetup returns true;
-                    // otherwise only an info message is written.
-                    if (ViewModelLocator.StentofonManagerVM._receivingStation.MakeCommandCallSetup(_onGoingCallRequest.SendingStation))
+                    // The call is logged only if MakeCommandCallSetup returns true and the command
+                    // is sent; otherwise only an info message is written.
+                    if (ViewModelLocator.StentofonManagerVM._receivingStation.MakeCommandCallSetup(_onGoingCallRequest.SendingStation)
+                        && AlphaComModel.Instance.Client.SendAlphaCommand(ViewModelLocator.StentofonManagerVM._receivingStation))
                     {
-                        AlphaComModel.Instance.Client.SendAlphaCommand(ViewModelLocator.StentofonManagerVM._receivingStation);
                         DateTime currTime = DateTime.UtcNow;
                         bool retVal = false;
                         List<VxSdkNet.DataSource> dataSource = new List<VxSdkNet.DataSource>();

@@ -695,13 +695,17 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 else
                 {
                     AppLogger.Trace("SelectedSystem: null");
+                    return;
                 }
                 
                 SelectedSystemId = _selectedSystem.Id;
                 var task = Task.Run(async () =>
                 {
-                    DataSourceList?.Clear();
-                    DataSourceBindingList?.Clear();
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        DataSourceList?.Clear();
+                        DataSourceBindingList?.Clear();
+                    });
 
                     var uri = new Uri(_selectedSystem.BaseURI);
 
@@ -718,7 +722,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                     {
                         AppLogger.Trace("Getting DataSource");
                         List<DataSource> sourceList = VxSdkCommunicator.CurrentSystem.DataSources;
-                        AppLogger.Trace("DataSource count: " + sourceList.Count);
+                        AppLogger.Trace("DataSource count: " + sourceList?.Count);
                         if (sourceList != null)
                         {
                             foreach (DataSource dataSource in sourceList)
@@ -846,7 +850,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 _softClientNumber = value;
                 if (!string.IsNullOrEmpty(_softClientNumber))
                 {
-                    if (AlphaComModel.Instance.StateStorage?.GetStationListMatchingDirnNo(_softClientNumber)?.First().IPStHwTypeID == 28708u) // HW ID for SoftClient
+                    if (AlphaComModel.Instance.StateStorage?.GetStationListMatchingDirnNo(_softClientNumber)?.FirstOrDefault()?.IPStHwTypeID == 28708u) // HW ID for SoftClient
                     {
                         if (string.IsNullOrEmpty(_softClientPath))
                         {
@@ -1014,7 +1018,8 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
         public async Task<HttpResponseMessage> SendRequest(Uri uri, string token)
         {
             HttpResponseMessage response = null;
-            using (HttpClient client = new HttpClient(new HttpClientHandler { UseCookies = false }))
+            // Allow self-signed certificate, for this request only
+            using (HttpClient client = new HttpClient(new HttpClientHandler { UseCookies = false, ServerCertificateCustomValidationCallback = (request, cert, chain, sslPolicyErrors) => true }))
             {
                 HttpRequestMessage httpRequest = new HttpRequestMessage(HttpMethod.Get, uri);
                 if (string.IsNullOrEmpty(token))
@@ -1030,9 +1035,9 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                     httpRequest.Headers.Add("Cookie", string.Format("{0}={1}", "auth_token", token));
                 }
 
-                if (ServicePointManager.SecurityProtocol != (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12))
+                if (ServicePointManager.SecurityProtocol != (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12))
                 {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
+                    ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
                 }
 
                 response = await client.SendAsync(httpRequest);
@@ -1350,7 +1355,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 foreach (var obj in cameraTurbineDatatObjectList)
                 {
                     var linkedCameraAndTurbine = new LinkedCameraAndTurbine();
-                    linkedCameraAndTurbine.TurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(obj.TurbineStation)?.First();
+                    linkedCameraAndTurbine.TurbineStation = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(obj.TurbineStation)?.FirstOrDefault();
                     if (DataSourceList.Where(x => x.Id == obj.Camera).Any())
                     {
                         linkedCameraAndTurbine.Camera = DataSourceList.Where(x => x.Id == obj.Camera).First();

@@ -239,7 +239,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 {
                     ShouldShowCallButton = false;
 
-                    if (string.IsNullOrEmpty(CallStatusText) && !string.IsNullOrEmpty(SelectedDesktopStationState.RelatedStation.GetDirNo()))
+                    if (string.IsNullOrEmpty(CallStatusText) && !string.IsNullOrEmpty(SelectedDesktopStationState.RelatedStation?.GetDirNo()))
                     {
                         CallStatusText = $"Call from {_selectedDesktopStationState} to {_selectedDesktopStationState.RelatedStation}";
                     }
@@ -665,7 +665,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                     ViewModelLocator.LinkVM._reader.IniWriteValue("Sip", "windowHideOnCallEnd", "true");
                     // Swaps the user part of the SIP id for the soft client number. For example,
                     // "1234@host" with number "5678" becomes "5678@host".
-                    ViewModelLocator.LinkVM._reader.IniWriteValue("Sip", "id", userAlphaId.Replace(userNumber, ViewModelLocator.LinkVM.SoftClientNumber));
+                    ViewModelLocator.LinkVM._reader.IniWriteValue("Sip", "id", ViewModelLocator.LinkVM.SoftClientNumber + userAlphaId.Substring(userNumber.Length));
                     StartSoftClient();
                 }
             }
@@ -813,7 +813,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 // LastCalledTurbineStationState holds a directory number, not a station. The
                 // number is looked up again, so a station whose state changed since the last call
                 // is picked up fresh.
-                SelectedTurbineStationState = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(LastCalledTurbineStationState).First();
+                SelectedTurbineStationState = AlphaComModel.Instance.StateStorage.GetStationListMatchingDirnNo(LastCalledTurbineStationState).FirstOrDefault();
                 MakeCallToTurbineStation();
             }
             AppLogger.Trace($"AlphaComModel::Redial - End");
@@ -1045,7 +1045,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
 
                 // Any number starting with "84" goes down the broadcast path. Only the exact "84"
                 // is excluded from streaming and event logging.
-                if (DialedNumber.StartsWith("84"))
+                if (DialedNumber?.StartsWith("84") == true)
                 {
                     MakeBroadcastCall();
                 }
@@ -1192,7 +1192,7 @@ namespace Dranetia.VideoXpertStentofonIntegration.StentofonManager.ViewModel
                 // with index -1.
                 if (Stations.Where(x => x.DirectoryNumber.GetDirNo() == DialedNumber).Any())
                 {
-                    if (SelectedTurbineStationState?.DirectoryNumber.GetDirNo() != _dialedNumber)
+                    if (SelectedTurbineStationState?.DirectoryNumber?.GetDirNo() != _dialedNumber)
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {

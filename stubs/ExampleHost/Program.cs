@@ -55,8 +55,6 @@ namespace ExampleHost
             };
             new Thread(ReadConsole) { IsBackground = true }.Start();
             app.Run(_window);
-            // The plug-in's foreground threads outlive the window; the host ends its process here.
-            Environment.Exit(0);
         }
 
         private static void ReadConsole()
